@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class Template : MonoBehaviour 
+{
+	void Awake () 
+	{
+	}
+	
+	void Start () 
+	{
+	}
+	
+	void Update () 
+	{
+	}
+
+}
