@@ -47,6 +47,7 @@ public class GameManager : MonoBehaviour
 	{
 		if (Input.GetKey(KeyCode.Escape) || Input.GetKeyDown("joystick button 6"))
 		{
+			Time.timeScale = 1;
 			Application.LoadLevel("Title");
 			return;
 		}
