@@ -89,17 +89,17 @@ public static class Program
 		return text.AddComponent<TextMesh>();
 	}
 
-	static void Camera()
+	static void CameraAndConfiguration()
 	{
 		var camera = new GameObject("Main Camera");
-		camera.AddComponent<UnityEngine.Camera>();
+		camera.AddComponent<Camera>();
 		camera.AddComponent<AudioSource>();
 		new GameObject("PersistentConfiguration").AddComponent<PersistentConfiguration>();
 	}
 
 	static void Title()
 	{
-		Camera();
+		CameraAndConfiguration();
 		var title = new GameObject("TitleScreen").AddComponent<TitleScreen>();
 		title.centerText = Text("CenterText", 0);
 		title.buttons = new GUISkin();
@@ -111,7 +111,7 @@ public static class Program
 
 	static void Game()
 	{
-		Camera();
+		CameraAndConfiguration();
 		var manager = new GameObject("GameManager").AddComponent<GameManager>();
 		manager.teamWinsPossible = true;
 		manager.spawnFrequency = 3;
