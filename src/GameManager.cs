@@ -225,6 +225,7 @@ public class GameManager : MonoBehaviour
 	public void DestroyPlayer (Player player)
 	{
 		Destroy(player.gameObject);
+		players.Remove(player);
 		
 		checkForWinning = true;
 
@@ -234,7 +235,7 @@ public class GameManager : MonoBehaviour
 
 	void CheckForWinningCondition ()
 	{
-		Player[] allPlayers = (Player[])GameObject.FindSceneObjectsOfType(typeof(Player));
+		Player[] allPlayers = players.ToArray();
 
 		if (allPlayers.Length == 0)
 		{

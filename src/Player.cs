@@ -39,8 +39,8 @@ public class Player : MonoBehaviour
 		
 		directionMarker.transform.localPosition = new Vector3(horizontal, vertical).normalized * directionMarkerDistance + new Vector3(0,0,-1);
 
-        var actionButtonDown = Input.GetButtonDown(actionID);
-		var actionButtonUp = Input.GetButtonUp(actionID);
+        var actionButtonDown = Input.GetButton(actionID);
+		var actionButtonUp = !actionButtonDown;
 		if (actionButtonDown)
 			SetChainCollision(false);
 		if (actionButtonUp)

@@ -28,7 +28,7 @@ public class TitleScreen : MonoBehaviour
 	
 	void Update () 
 	{
-		if (Input.GetKey(KeyCode.Escape))
+		if (Input.GetKeyDown(KeyCode.Escape))
 		{
 			Application.Quit();
 			return;

@@ -127,6 +127,7 @@ public class GameTests
 		var manager = StartGame("4 Players");
 		manager.spawnFrequency = 0.02f;
 		manager.ballSpawnMinDistance = 8;
+		Kill(manager, "Team #1-1");
 		Run("wait 2.9");
 		Assert.Empty(Find<Ball>());
 		Run("wait 0.2");
@@ -209,7 +210,8 @@ public class GameTests
 	{
 		var manager = StartGame("4 Players");
 		Kill(manager, "Team #1-1", "Team #1-2", "Team #2-1", "Team #2-2");
-		Run("down Escape", "up Escape");
+		Run("down Escape", "", "up Escape");
+		Assert.False(Application.quit);
 		Assert.Single(Find<TitleScreen>());
 		Run("down Alpha4", "up Alpha4", "wait 3.1");
 		Assert.NotEmpty(Find<Ball>());

@@ -12,6 +12,7 @@ namespace UnityEngine
 	{
 		internal static List<GameObject> objects = new List<GameObject>();
 		public static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
+		internal static List<Object> doomed = new List<Object>();
 		internal static string pendingLevel;
 		internal static float time;
 		static List<(MonoBehaviour owner, IEnumerator routine, float at)> routines = new List<(MonoBehaviour, IEnumerator, float)>();
@@ -23,7 +24,7 @@ namespace UnityEngine
 			{
 				foreach (var o in objects.Where(o => !o.kept).ToList())
 					Object.Destroy(o);
-				objects.RemoveAll(o => o.destroyed);
+				Sweep();
 				Console.WriteLine("scene: " + pendingLevel);
 				scenes[pendingLevel]();
 				pendingLevel = null;
@@ -52,8 +53,15 @@ namespace UnityEngine
 				}
 			GUI.drawn.Clear();
 			Run("OnGUI");
-			objects.RemoveAll(o => o.destroyed);
+			Sweep();
 			Input.Clear();
+		}
+
+		static void Sweep()
+		{
+			doomed.ForEach(Object.Kill);
+			doomed.Clear();
+			objects.RemoveAll(o => o.destroyed);
 		}
 
 		static List<MonoBehaviour> Scripts()
@@ -153,11 +161,16 @@ namespace UnityEngine
 
 		public static void Destroy(Object o)
 		{
+			Engine.doomed.Add(o);
+		}
+
+		internal static void Kill(Object o)
+		{
 			o.destroyed = true;
 			if (o is GameObject g)
 			{
 				g.components.ForEach(c => c.destroyed = true);
-				g.transform.children.ForEach(t => Destroy(t.gameObject));
+				g.transform.children.ForEach(t => Kill(t.gameObject));
 			}
 		}
 
@@ -247,7 +260,7 @@ namespace UnityEngine
 		}
 
 		public Transform transform
-		{ get { return gameObject.transform; } }
+		{ get { return destroyed ? throw new Exception(name + " is destroyed") : gameObject.transform; } }
 
 		public Rigidbody rigidbody
 		{ get { return gameObject.rigidbody; } }
@@ -424,18 +437,19 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static Dictionary<string, float> axes = new Dictionary<string, float>();
-		static HashSet<string> held = new HashSet<string>(), down = new HashSet<string>(), up = new HashSet<string>();
+		static HashSet<string> held = new HashSet<string>(), down = new HashSet<string>();
 
 		public static void Set(string name, bool pressed)
 		{
-			if (pressed ? held.Add(name) : held.Remove(name))
-				(pressed ? down : up).Add(name);
+			if (!pressed)
+				held.Remove(name);
+			else if (held.Add(name))
+				down.Add(name);
 		}
 
 		internal static void Clear()
 		{
 			down.Clear();
-			up.Clear();
 			GUI.clicked = null;
 		}
 
@@ -464,14 +478,9 @@ namespace UnityEngine
 			return axes.TryGetValue(name, out var value) ? value : 0;
 		}
 
-		public static bool GetButtonDown(string name)
+		public static bool GetButton(string name)
 		{
-			return down.Contains(name);
-		}
-
-		public static bool GetButtonUp(string name)
-		{
-			return up.Contains(name);
+			return held.Contains(name);
 		}
 	}
 
