@@ -194,8 +194,8 @@ public class GameManager : MonoBehaviour
 			chainLinks[i] = newChainLink;
 		}
 
-		CreateHingeJoint(gameObject1.gameObject, chainLinks[0].rigidbody);
-		CreateHingeJoint(gameObject2.gameObject, chainLinks[linkCount - 1].rigidbody);
+		CreateHingeJoint(gameObject1, chainLinks[0].rigidbody);
+		CreateHingeJoint(gameObject2, chainLinks[linkCount - 1].rigidbody);
 
 		return chainLinks;
 	}

@@ -18,7 +18,7 @@ public class Ground : MonoBehaviour
 	void Update () 
 	{
 		if (ballInside)
-			transform.parent.transform.Translate(velocity * Time.deltaTime);
+			transform.parent.Translate(velocity * Time.deltaTime);
 	}
 
 	void OnTriggerEnter(Collider other)

@@ -14,12 +14,11 @@ public class TitleScreen : MonoBehaviour
 
     void Awake()
     {
-        string _text = "In the current economy, teamwork is all!\n\n" +
+        centerText.text = "In the current economy, teamwork is all!\n\n" +
             "The mad scientist's way to find the best monster for the\njob is (obviously) to chain two of them together and throw\n" +
             "them in a pit with fireballs and other monsters.\n\nEach of you is one of these monsters.\n" +
             (gameManagerPrefab.teamWinsPossible ? "Work together and win as a team!\n" : string.Empty) +
             "\nThe winner will be used for further experiments.\nGood... luck, I guess?\n\n";
-        centerText.text = _text;
     }
 
 	void Start () 

@@ -217,9 +217,6 @@ namespace UnityEngine
 		internal bool Live
 		{ get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.Live); } }
 
-		public GameObject gameObject
-		{ get { return this; } }
-
 		public Rigidbody rigidbody
 		{ get { return GetComponent<Rigidbody>(); } }
 
